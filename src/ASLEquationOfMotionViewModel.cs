@@ -13,7 +13,7 @@ using PipeConnector;
 
 namespace Plugin_ASLEquationOfMotion
 {
-    public partial class ASLEquationOfMotionViewModel
+    public partial class ASLEquationOfMotionViewModel : INotifyPropertyChanged
     {
         private bool _freezeMonitor;
         private bool _onecompmodel = true;
@@ -138,6 +138,16 @@ namespace Plugin_ASLEquationOfMotion
         private void CreateLastBreathCommand()
         {
             LastBreathCommand = new RelayCommand(LastBreathChange);
+        }
+
+        /// <summary>
+        /// Switches between the live ring and the copy of the last breath.
+        /// </summary>
+        private void LastBreathChange()
+        {
+            LastBreathState = !LastBreathState;
+            EquationValues = LastBreathState ? LastBreathEquationValues : ContinousEquationValues;
+            NotifyEquationValuesChanged();
         }
 
         private void DataPipeThread()
@@ -342,7 +352,7 @@ namespace Plugin_ASLEquationOfMotion
                 //Less samples in last breath queue than in continousEquationValues
                 Debug.WriteLine("Number of samles is lower in LastBreathValues!");
                 normalCopy = false;
-                for (int i = 0; i < LastBreathEquationValues.Count-1; i++)
+                for (int i = 0; i < LastBreathEquationValues.Count; i++)
                 {
                     LastBreathEquationValues[i].MusclePressure = ContinousEquationValues[i + newBreathID].MusclePressure;
                     LastBreathEquationValues[i].AirwayPressure = ContinousEquationValues[i + newBreathID].AirwayPressure;
@@ -365,7 +375,7 @@ namespace Plugin_ASLEquationOfMotion
                 int continousValuesIndex = 0;
                 //Less samples in last breath queue than in continousEquationValues with looping behaviour
                 Debug.WriteLine("Number of samples is lower in lastbreath values!");
-                for (int i = 0; i < LastBreathEquationValues.Count-1; i++)
+                for (int i = 0; i < LastBreathEquationValues.Count; i++)
                 {
                     //Copy until last piece arrived (with new-eom_current_index)
                     if (continousValuesIndex == 0 && i + newBreathID < ContinousEquationValues.Count)
@@ -384,7 +394,7 @@ namespace Plugin_ASLEquationOfMotion
                 }
                 //Add new Values to the end of the breath 
                 int lastPieceStart = ContinousEquationValues.Count-newBreathID+eom_current_index;
-                for (int i = newBreathID + LastBreathEquationValues.Count; i < lastPieceStart; i++)
+                for (int i = newBreathID + LastBreathEquationValues.Count; i < newBreathID + lastPieceStart; i++)
                 {
                     // Indices past the end of the ring wrap by subtracting Count.
                     if (i < ContinousEquationValues.Count)
