@@ -55,10 +55,22 @@ namespace PipeConnector
             }
         }
 
+        /// <summary>
+        /// Drops the line when the pipe is closed or the host has gone.
+        /// </summary>
         internal void Send(string line)
         {
-            lock (writer)
-                writer.WriteLine(line);
+            try
+            {
+                lock (writer)
+                    writer.WriteLine(line);
+            }
+            catch (IOException)
+            {
+            }
+            catch (ObjectDisposedException)
+            {
+            }
         }
 
         /// <summary>
@@ -67,13 +79,7 @@ namespace PipeConnector
         /// </summary>
         public void Close()
         {
-            try
-            {
-                Send("close");
-            }
-            catch (IOException)
-            {
-            }
+            Send("close");
             pipe.Close();
         }
     }
