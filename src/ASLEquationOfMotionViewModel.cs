@@ -24,8 +24,8 @@ namespace Plugin_ASLEquationOfMotion
         /// </summary>
         private Mutex wave_mutex = new Mutex();
         /// <summary>
-        /// Held while UpdateLastBreath reads the ring. UpdateEquationValues waits on it before
-        /// queuing a write.
+        /// Held while UpdateLastBreath reads the ring, and while a queued write of
+        /// UpdateEquationValues runs.
         /// </summary>
         private Mutex lastBreathMutex = new Mutex();
         /// <summary>
@@ -152,9 +152,12 @@ namespace Plugin_ASLEquationOfMotion
 
         private void DataPipeThread()
         {
-            // A failure here throws on the worker thread, not in the constructor.
+            // A failure here is written to the debug output, and the view model stays without data.
             if (!datapipe.Start("ALSEquationOfMotion"))
-                throw new ArgumentException("Could not start the PipeClient for the ASL 5000 connection");
+            {
+                Debug.WriteLine("Could not start the PipeClient for the ASL 5000 connection");
+                return;
+            }
             Thread read_thread = new Thread(datapipe.ReadData);
             read_thread.Start();
 
@@ -204,15 +207,15 @@ namespace Plugin_ASLEquationOfMotion
 
         /// <summary>
         /// Runs on the handler's thread. Each return path releases wave_mutex. Empty batches,
-        /// batches arriving after shutdown (Application.Current null) and batches arriving while
-        /// frozen are ignored.
+        /// batches arriving before the parameter handler exists, after shutdown
+        /// (Application.Current null) and while frozen are ignored.
         /// </summary>
         private void UpdateData(object sender, NumericEventArgs e)
         {
             //Wait for the other event to be done
             wave_mutex.WaitOne();
 
-            if (e.NewValues == 0 || Application.Current == null || FreezeMonitor == true)
+            if (e.NewValues == 0 || paremeter_handler == null || Application.Current == null || FreezeMonitor == true)
             {
                 //Do nothing, if there is not new data or if thread is null (when application is closed)
                 wave_mutex.ReleaseMutex();
@@ -238,16 +241,15 @@ namespace Plugin_ASLEquationOfMotion
             // Volume is scaled as TotalVolume × c / 2000. For example, c = 50 gives a divisor of
             // 40, so 400 becomes 10. A c of 0 gives an infinite divisor and a volume of 0.
             double compliance = 2000 / Convert.ToDouble(paremeter_handler.Modules["(lung_model)"].Variables["c_left_s0_a1"].Value, System.Globalization.CultureInfo.InvariantCulture);
-            // Waits until any running last-breath copy has finished, without holding the lock
-            // while the dispatcher write runs.
-            lastBreathMutex.WaitOne();
-            lastBreathMutex.ReleaseMutex();
             // Values are written on the UI thread because the items are bound to the charts.
             // Resistance and compliance are fixed at the moment the batch arrives.
             Application.Current.Dispatcher.BeginInvoke(
                 new Action(
                     delegate ()
                     {
+                        // Waits until any running last-breath copy has finished, and holds the
+                        // lock while the write runs.
+                        lastBreathMutex.WaitOne();
                         // The batch reaches the end of the ring and wraps. For example, with Count
                         // 500, index 490 and 20 new values, slots 490–499 are filled, then slots
                         // 0–9, and the index becomes 10. Exactly 10 new values would leave the
@@ -304,6 +306,7 @@ namespace Plugin_ASLEquationOfMotion
                             }
                             eom_current_index = eom_current_index + e.NewValues;
                         }
+                        lastBreathMutex.ReleaseMutex();
                     }
                 )
             );

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using PipeConnector;
 using Xunit;
@@ -30,6 +32,18 @@ namespace Plugin_ASLEquationOfMotion.Tests
             Assert.True(SpinWait.SpinUntil(() => viewModel.BreathByBreathValues.BreathNumber != 0, 5000));
         }
 
+        /// <summary>
+        /// Sets the breath's start and end in the ring, as the dispatcher's writes leave them, and
+        /// copies the breath as a breath event does.
+        /// </summary>
+        private void CopyBreath(int start, int end)
+        {
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            typeof(ASLEquationOfMotionViewModel).GetField("newBreathID", flags).SetValue(viewModel, start);
+            typeof(ASLEquationOfMotionViewModel).GetField("eom_current_index", flags).SetValue(viewModel, end);
+            typeof(ASLEquationOfMotionViewModel).GetMethod("UpdateLastBreath", flags).Invoke(viewModel, null);
+        }
+
         public void Dispose()
         {
             if (host.IsAlive)
@@ -50,11 +64,20 @@ namespace Plugin_ASLEquationOfMotion.Tests
             Connect("1");
             List<string> changed = new List<string>();
             viewModel.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+            for (int i = 0; i < viewModel.EquationValues.Count; i++)
+                viewModel.EquationValues[i].Volume = i;
 
             viewModel.LastBreathCommand.Execute(null);
             Assert.True(viewModel.LastBreathState);
             Assert.Empty(viewModel.EquationValues);
             Assert.Contains("EquationValues", changed);
+
+            // Each breath is longer than the copy before it: the copy ends as the ring slots it spans.
+            CopyBreath(100, 200);
+            CopyBreath(300, 420);
+            Assert.Equal(Enumerable.Range(300, 120).Select(i => (double)i), viewModel.EquationValues.Select(item => item.Volume));
+            CopyBreath(450, 80);
+            Assert.Equal(Enumerable.Range(450, 50).Concat(Enumerable.Range(0, 80)).Select(i => (double)i), viewModel.EquationValues.Select(item => item.Volume));
 
             changed.Clear();
             viewModel.LastBreathCommand.Execute(null);

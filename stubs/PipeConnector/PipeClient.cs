@@ -74,12 +74,13 @@ namespace PipeConnector
         }
 
         /// <summary>
-        /// Tells the host first: a read that is still waiting keeps the pipe open until the host
-        /// ends it.
+        /// Tells the host first, when connected: a read that is still waiting keeps the pipe open
+        /// until the host ends it.
         /// </summary>
         public void Close()
         {
-            Send("close");
+            if (writer != null)
+                Send("close");
             pipe.Close();
         }
     }
