@@ -396,8 +396,8 @@ namespace Plugin_ASLEquationOfMotion
                     }
                 }
                 //Add new Values to the end of the breath 
-                int lastPieceStart = ContinousEquationValues.Count-newBreathID+eom_current_index;
-                for (int i = newBreathID + LastBreathEquationValues.Count; i < newBreathID + lastPieceStart; i++)
+                int breathLength = ContinousEquationValues.Count-newBreathID+eom_current_index;
+                for (int i = newBreathID + LastBreathEquationValues.Count; i < newBreathID + breathLength; i++)
                 {
                     // Indices past the end of the ring wrap by subtracting Count.
                     if (i < ContinousEquationValues.Count)
